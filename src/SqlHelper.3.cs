@@ -55,6 +55,19 @@ namespace NormeNo
         }
         #endregion
 
+        #region[VERİ ALIMI GÜN BAŞINDAN]
+        /// <summary>
+        ///VERİ ALIMI GÜN BAŞINDAN YAPILSIN MI?
+        /// </summary>
+        public static bool VeriAlimiGunBasindan
+        {
+            get
+            {
+                return !string.IsNullOrEmpty(ConfigurationManager.AppSettings["VeriAlimiGunBasindan"]) && ConfigurationManager.AppSettings["VeriAlimiGunBasindan"] == "1";
+            }
+        }
+        #endregion
+
         #region[GENIUS PUAN EKLE] 
         /// <summary>
         /// GENIUS PUAN EKLEME YAPIYOR.
@@ -79,7 +92,7 @@ namespace NormeNo
                     carpan = -1;
                     explanation = "PUAN HARCAMA:";
                 }
-                else if (geniusPuanIslemTipi == GeniusPuanIslemTipi.Kazanma)//İADE
+                else if (geniusPuanIslemTipi == GeniusPuanIslemTipi.NormalIade)//İADE
                 {
                     carpan = 1;
                     explanation = "PUAN İADE:";

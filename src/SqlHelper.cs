@@ -70,6 +70,14 @@ namespace NormeNo
             csb.InitialCatalog += "_WORKDATA";
             return csb.ToString();
         }
+        public static bool IsMikroV16
+        {
+            get { return new SqlConnectionStringBuilder(MikroConnStr()).InitialCatalog.StartsWith("MikroDB_V16_"); }
+        }
+        public static bool IsMikroV17
+        {
+            get { return new SqlConnectionStringBuilder(MikroConnStr()).InitialCatalog.StartsWith("MikroDesktop_"); }
+        }
         #endregion
 
         public static double AlternatifDovizKuru(byte dovizCinsi, DateTime sonTarih)
@@ -106,6 +114,14 @@ namespace NormeNo
                 MikroSysConn.Dispose();
             }
             return sonuc;
+        }
+        public static byte DovizHesaplamaSekli()
+        {
+            byte ret = 2;
+            if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["DovizHesaplamaSekli"]))
+                byte.TryParse(ConfigurationManager.AppSettings["DovizHesaplamaSekli"], out ret);
+
+            return ret;
         }
         public static bool BarkodTanimiMevcut(string barkod)
         {
