@@ -8,7 +8,7 @@ namespace NormeNo
     {
         public static void WriteLog(string methodName, string logMessage)
         {
-            string logFolderPath = $"{HttpContext.Current.Server.MapPath("~/App_Data")}\\Log";
+            string logFolderPath = Path.Combine(HttpContext.Current.Server.MapPath("~/App_Data"), "Log");
             if (!Directory.Exists(logFolderPath))
             {
                 Directory.CreateDirectory(logFolderPath);
@@ -17,7 +17,7 @@ namespace NormeNo
             StreamWriter stream = null;
             try
             {
-                stream = new StreamWriter($"{logFolderPath}\\Log{DateTime.Today:yyyyMMdd}.txt", true);
+                stream = new StreamWriter(Path.Combine(logFolderPath, $"Log{DateTime.Today:yyyyMMdd}.txt"), true);
                 stream.WriteLine($"{DateTime.Now:dd.MM.yyyy HH:mm:ss}\t{methodName}\t{logMessage}");
             }
             catch
