@@ -1,0 +1,23 @@
+-- Genius3 POS catalog for the SQL Server stand-in of NormeNo's tests and example: only the tables and columns NormeNo's
+-- statements name. Written for this project; not Genius's, Microsoft's or Mikro's code. No rows.
+CREATE TABLE TB_DINAMIK_ESLESME (KAYNAK int, HEDEF bigint, HEDEF1 bigint, TIP int)
+CREATE TABLE GENIUS3.CUSTOMER (ID bigint PRIMARY KEY, CODE nvarchar(25), NAME nvarchar(60), BONUS float)
+CREATE TABLE GENIUS3.CARD (ID bigint PRIMARY KEY, CODE nvarchar(25), FK_CUSTOMER bigint)
+CREATE TABLE GENIUS3.CUSTOMER_BONUS (ID bigint PRIMARY KEY, FK_STORE bigint, FK_POS bigint, FK_CARD bigint, TRANSACTION_DATE datetime,
+  FK_REASON_TYPE bigint, REASON_PARAM nvarchar(60), AMOUNT float, CHEQUE_RETURN_PARAM nvarchar(60), USED_DATE datetime,
+  POS_TRANSACTION_DATE datetime, POS_SEQUENCE_NUMBER int, STATUS_FLAG tinyint)
+CREATE TABLE GENIUS3.REASON_TYPE (ID bigint PRIMARY KEY, CODE nvarchar(10), NAME nvarchar(40))
+CREATE TABLE GENIUS3.TRANSACTION_HEADER (ID bigint PRIMARY KEY, FK_STORE bigint, FK_POS bigint, NUM int, TRANS_DATE datetime,
+  FK_USER bigint, PTYPE tinyint, STATUS tinyint, DOCUMENT_NO nvarchar(20), TRANS_END_DATE datetime, CUSTOMER_CODE nvarchar(25),
+  GROSS_TOTAL float, GROSS_VAT_TOTAL float, DISCOUNT_ON_TOTAL float, DISCOUNT_ON_LINES float, ROUNDING_TOTAL float,
+  TAXFREE_REFUND_TOTAL float, CUSTOM_TEXT nvarchar(100), FK_CLOSURE bigint)
+CREATE TABLE GENIUS3.TRANSACTION_SALE (ID bigint PRIMARY KEY, FK_TRANSACTION_HEADER bigint, LINE_NO int, STATUS tinyint,
+  FK_SELLER bigint, FK_DEPARTMENT_VAT bigint, VAT_PERCENT float, AMOUNT float, FK_UNIT bigint, UNIT_PRICE float,
+  ORG_UNIT_PRICE float, CURRENCY_UNIT_PRICE float, TOTAL_PRICE float, VAT_TOTAL float, DISCOUNT_TOTAL float,
+  CAMPAIGN_DISCOUNT float, SALE_TYPE tinyint, FK_PRICE_CHANGE_REASON bigint, BARCODE nvarchar(30), CODE nvarchar(25),
+  PRICE_CHANGED bit, KEY_USED bit, STOCK_CODE_USED bit, CUSTOM_TEXT nvarchar(100), FK_RETURN_REASON bigint)
+CREATE TABLE GENIUS3.TRANSACTION_PAYMENT (ID bigint PRIMARY KEY, FK_TRANSACTION_HEADER bigint, LINE_NO int, STATUS tinyint,
+  FK_PAYMENT_TYPE bigint, PAYMENT_TYPE_DETAIL int, PAYMENT_TYPE tinyint, PAYMENT_TOTAL float, CURRENCY_TOTAL float,
+  KEY_USED tinyint, INSTALLMENT_COUNT int, CUSTOM_TEXT nvarchar(100), SERIAL_NO nvarchar(30))
+CREATE TABLE GENIUS3.DEPARTMENT_VAT (ID bigint PRIMARY KEY, NUM smallint, VAT_PERCENT float)
+CREATE TABLE GENIUS3.UNIT (ID bigint PRIMARY KEY, NUM int, NAME nvarchar(20))
