@@ -248,7 +248,11 @@ namespace SqlServerStub
             string top = Top(ref p);
             if (!(p < e && T[p].Kind == K.Var && IsOp(p + 1, "=")))
             {
-                results.Add(Query(Tr(s, e)));
+                // a variable alone in the select list has the type it was declared with
+                var items = Split(p, FindWord(p, e, "FROM"));
+                var types = items.Select(r => T[r.a].Kind == K.Var && (r.b == r.a + 1 || IsWord(r.a + 1, "AS") && r.b == r.a + 3)
+                    && varTypes.TryGetValue(T[r.a].Text.ToUpperInvariant(), out string type) ? Family(type) : null).ToList();
+                results.Add(Query(Tr(s, e), types));
                 return;
             }
             // SELECT @v = expr, ... FROM ...: the variables take the last row's values; no result set.
@@ -296,13 +300,7 @@ namespace SqlServerStub
         {
             for (int k = s; k < e; k++)
                 if (IsWord(k, "TRIGGER")) return; // ENABLE/DISABLE TRIGGER: the stand-in has no triggers
-            int p = s + 2;
-            if (!IsWord(s + 1, "TABLE")) throw new SqlStubException("The SQL Server stand-in does not serve ALTER " + T[s + 1].Text + ".");
-            string target = TableAt(ref p, out _, out _);
-            if (!IsWord(p, "ADD")) throw new SqlStubException("The SQL Server stand-in does not serve ALTER TABLE ... " + (p < e ? T[p].Text : "") + ".");
-            foreach (var r in Split(IsWord(p + 1, "COLUMN") ? p + 2 : p + 1, e))
-                Run("ALTER TABLE " + target + " ADD COLUMN " + ColumnDef(r.a, r.b, true, out _));
-            ResetCaches();
+            throw new SqlStubException("The SQL Server stand-in serves ALTER TABLE only to enable or disable triggers (in: " + Snippet(s, e) + ").");
         }
 
         private void Use(string catalog)
@@ -361,7 +359,7 @@ namespace SqlServerStub
         }
 
         /// <summary>Runs a query; a column read from a table keeps its declared type, an expression is typed by its values.</summary>
-        private StatementResult Query(string sql)
+        private StatementResult Query(string sql, List<SqlType?> types)
         {
             using (var cmd = Cmd(sql))
             using (var r = cmd.ExecuteReader())
@@ -374,7 +372,7 @@ namespace SqlServerStub
                 {
                     string d = r.GetDataTypeName(k);
                     identity[k] = string.Equals(d, "INTEGER", StringComparison.OrdinalIgnoreCase); // an IDENTITY column
-                    declared[k] = identity[k] ? null : Family(d);
+                    declared[k] = identity[k] ? null : Family(d) ?? (types.Count == n ? types[k] : null);
                 }
                 while (r.Read())
                 {
@@ -390,7 +388,7 @@ namespace SqlServerStub
                 {
                     SqlType type = declared[k] ?? ByValue(result.Rows, k, identity[k] ? SqlType.Int : SqlType.NVarChar);
                     string name = r.GetName(k);
-                    if (declared[k] == null && !name.All(c => char.IsLetterOrDigit(c) || c == '_')) name = ""; // an unnamed expression
+                    if (!name.All(c => char.IsLetterOrDigit(c) || c == '_')) name = ""; // an unnamed expression
                     result.Columns.Add(new ResultColumn { Name = name, Type = type });
                     foreach (object[] row in result.Rows)
                     {

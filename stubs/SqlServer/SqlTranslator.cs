@@ -633,23 +633,11 @@ namespace SqlServerStub
                 }
                 Run("CREATE TABLE " + target + " (" + string.Join(", ", defs) + ")");
             }
-            else
-            {
-                bool unique = IsWord(p, "UNIQUE");
-                if (unique) p++;
-                if (IsWord(p, "CLUSTERED") || IsWord(p, "NONCLUSTERED")) p++;
-                if (!IsWord(p, "INDEX") || !IsWord(p + 2, "ON")) throw NotServed("CREATE " + T[s + 1].Text);
-                string name = T[p + 1].Text;
-                p += 3;
-                TableAt(ref p, out string db, out string table);
-                if (!IsOp(p, "(")) throw new SqlStubException("Incorrect syntax in CREATE INDEX " + name + ".");
-                var keys = Split(p + 1, Close(p)).Select(k => Q(T[k.a].Text) + (IsWord(k.b - 1, "DESC") ? " DESC" : ""));
-                Run("CREATE " + (unique ? "UNIQUE " : "") + "INDEX IF NOT EXISTS " + Q(db) + "." + Q(table + "_" + name) + " ON " + Q(table) + " (" + string.Join(",", keys) + ")");
-            }
+            else throw NotServed("CREATE " + T[s + 1].Text);
             ResetCaches();
         }
 
-        /// <summary>One column of CREATE TABLE / ALTER TABLE ADD. An IDENTITY column becomes SQLite's INTEGER PRIMARY KEY
+        /// <summary>One column of CREATE TABLE. An IDENTITY column becomes SQLite's INTEGER PRIMARY KEY
         /// AUTOINCREMENT; the others keep their T-SQL type as declared type; text columns compare case-insensitively.</summary>
         private string ColumnDef(int a, int b, bool hasIdentity, out bool identity)
         {
