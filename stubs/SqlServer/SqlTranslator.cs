@@ -194,7 +194,7 @@ namespace SqlServerStub
             if (catalog.Equals(Catalog, IC)) return "main";
             if (attached.Add(catalog))
             {
-                try { Run("ATTACH DATABASE " + Lit(engine.FileOf(catalog)) + " AS " + Q(catalog)); }
+                try { Meta("ATTACH DATABASE " + Lit(engine.FileOf(catalog)) + " AS " + Q(catalog)); } // binds no variables
                 catch { attached.Remove(catalog); throw; }
             }
             return catalog;
