@@ -281,6 +281,11 @@ namespace SqlServerStub
                     break;
                 case 0x6A: case 0x6C: return ReadDecimal(r);
                 case 0xE7: case 0xEF: return ReadNVarChar(r);
+                case 0x63:                                   // NTEXT: SqlClient's type for a command text over 4000 characters
+                    r.ReadInt32();
+                    r.ReadBytes(5);                          // collation
+                    len = r.ReadInt32();
+                    return new SqlParam { Type = SqlType.NVarChar, Value = len < 0 ? (object)DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(len)) };
                 default: throw new SqlStubException("The SQL Server stand-in reads no parameters of TDS type 0x" + t.ToString("X2"));
             }
             int size = len > 0 ? len : max;
