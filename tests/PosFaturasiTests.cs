@@ -157,7 +157,7 @@ namespace NormeNo.Tests
             Calistir(SqlHelper.Genius3Conn, @"INSERT INTO GENIUS3.CUSTOMER (ID,CODE,NAME,BONUS) VALUES (1,'C100','Ayşe',10);
                                              INSERT INTO GENIUS3.CARD (ID,CODE,FK_CUSTOMER) VALUES (5,'C100',1);
                                              INSERT INTO GENIUS3.REASON_TYPE (ID,CODE,NAME) VALUES (43,'3','Satış')");
-            new Satis(1011, Saat, kesideci: "C100").AnaVeritabaninaEkle();
+            new Satis(1011, Saat.AddMinutes(1), kesideci: "C100").AnaVeritabaninaEkle();
             Assert.Equal(58.4, Convert.ToDouble(Deger(SqlHelper.Genius3Conn, "SELECT BONUS FROM GENIUS3.CUSTOMER WHERE CODE='C100'")), 6);
             Assert.Equal(43, Convert.ToInt32(Deger(SqlHelper.Genius3Conn, "SELECT FK_REASON_TYPE FROM GENIUS3.CUSTOMER_BONUS WHERE FK_CARD=5")));
             Assert.Equal(0, Convert.ToInt32(Deger(SqlHelper.BraleVioPuanConn, "SELECT COUNT(1) FROM MUSTERI_PUAN_HAREKETLERI WHERE FaturaID=1011")));
