@@ -147,7 +147,7 @@ namespace SqlServerStub
         private void Statement(ref int i, bool run, List<StatementResult> results)
         {
             if (IsOp(i, ";")) { i++; return; }
-            if (IsWord(i, "BEGIN") && !IsWord(i + 1, "TRAN") && !IsWord(i + 1, "TRANSACTION"))
+            if (IsWord(i, "BEGIN"))
             {
                 for (i++; !IsWord(i, "END");)
                 {
@@ -226,17 +226,10 @@ namespace SqlServerStub
                 case "INSERT": results.Add(NonQuery(InsertSql(s, e))); break;
                 case "UPDATE": results.Add(NonQuery(UpdateSql(s, e))); break;
                 case "DELETE": results.Add(NonQuery("DELETE FROM " + Tr(IsWord(s + 1, "FROM") ? s + 2 : s + 1, e))); break;
-                case "TRUNCATE": Run("DELETE FROM " + Tr(s + 2, e)); break;
                 case "DECLARE": Declare(s + 1, e); break;
                 case "SET": if (s + 1 < e && T[s + 1].Kind == K.Var) Assign(s + 1, e); break; // SET NOCOUNT ON and the like: nothing to do
                 case "ALTER": Alter(s, e); break;
                 case "CREATE": Create(s, e); break;
-                case "DROP": Run("DROP " + Tr(s + 1, e)); ResetCaches(); break;
-                case "BEGIN": Run("BEGIN"); break;
-                case "COMMIT": Run("COMMIT"); break;
-                case "ROLLBACK": Run("ROLLBACK"); break;
-                case "USE": Use(T[s + 1].Text); break;
-                case "PRINT": break;
                 default: throw new SqlStubException("The SQL Server stand-in does not serve statements that start with '" + T[s].Text + "' (in: " + Snippet(s, e) + ").");
             }
         }
@@ -301,16 +294,6 @@ namespace SqlServerStub
             for (int k = s; k < e; k++)
                 if (IsWord(k, "TRIGGER")) return; // ENABLE/DISABLE TRIGGER: the stand-in has no triggers
             throw new SqlStubException("The SQL Server stand-in serves ALTER TABLE only to enable or disable triggers (in: " + Snippet(s, e) + ").");
-        }
-
-        private void Use(string catalog)
-        {
-            string path = engine.FileOf(catalog);
-            conn.Dispose();
-            conn = SqlEngine.Connect(path);
-            Catalog = catalog;
-            attached.Clear();
-            ResetCaches();
         }
 
         // ---- running SQLite commands ----------------------------------------------------------------------------
@@ -436,9 +419,7 @@ namespace SqlServerStub
         private static readonly DateTime DateZero = new DateTime(1900, 1, 1);
         private static readonly string[] DateFormats =
         {
-            "yyyyMMdd", "yyyyMMdd HH:mm", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.FFF", "yyyy-MM-dd", "yyyy-MM-dd HH:mm",
-            "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ss.FFFFFFF",
-            "yyyy/MM/dd", "yyyy/MM/dd HH:mm:ss", "M/d/yyyy", "M/d/yyyy H:mm:ss", "M/d/yyyy h:mm:ss tt"
+            "yyyyMMdd", "yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm:ss.FFFFFFF"
         };
 
         private static readonly string[][] Families =

@@ -34,21 +34,11 @@ namespace SqlServerStub
         private const string Now = "strftime('%Y-%m-%d %H:%M:%f','now','localtime')";
         private const string SysObjects =
             "(SELECT CASE WHEN instr(m.name,'.')>0 THEN substr(m.name,instr(m.name,'.')+1) ELSE m.name END COLLATE NOCASE AS name," +
-            " CASE WHEN instr(m.name,'.')>0 THEN substr(m.name,instr(m.name,'.')+1) ELSE m.name END COLLATE NOCASE AS TABLE_NAME," +
-            " CASE WHEN instr(m.name,'.')>0 THEN substr(m.name,1,instr(m.name,'.')-1) ELSE 'dbo' END COLLATE NOCASE AS TABLE_SCHEMA," +
-            " m.name COLLATE NOCASE AS object_id, 'U' AS type, 'USER_TABLE' AS type_desc, 'BASE TABLE' AS TABLE_TYPE" +
-            " FROM main.sqlite_master m WHERE m.type='table' AND m.name NOT LIKE 'sqlite%')";
+            " 'U' AS type FROM main.sqlite_master m WHERE m.type='table' AND m.name NOT LIKE 'sqlite%')";
 
-        private static readonly HashSet<string> Hints = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        {
-            "NOLOCK", "READUNCOMMITTED", "READCOMMITTED", "ROWLOCK", "PAGLOCK", "TABLOCK", "TABLOCKX", "UPDLOCK", "HOLDLOCK",
-            "XLOCK", "READPAST", "NOWAIT", "SERIALIZABLE", "REPEATABLEREAD", "INDEX", "FORCESEEK"
-        };
+        private static readonly HashSet<string> Hints = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "NOLOCK", "INDEX" };
 
-        private static readonly HashSet<string> TextFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        {
-            "REPLACE", "SUBSTRING", "LEFT", "RIGHT", "LTRIM", "RTRIM", "UPPER", "LOWER", "CONCAT", "STR", "REPLICATE", "SPACE"
-        };
+        private static readonly HashSet<string> TextFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "REPLACE", "SUBSTRING" };
 
         // ---- tokens ---------------------------------------------------------------------------------------------
 
@@ -222,9 +212,9 @@ namespace SqlServerStub
                 case 1: return Q(n[0]);
                 case 2:
                     if (first == "DBO") return Q(n[1]);
-                    if (first == "SYS" || first == "INFORMATION_SCHEMA")
+                    if (first == "SYS")
                     {
-                        if (new[] { "OBJECTS", "TABLES", "ALL_OBJECTS" }.Contains(n[1].ToUpperInvariant())) return SysObjects;
+                        if (n[1].Equals("objects", IC)) return SysObjects;
                         throw NotServed(n[0] + "." + n[1]);
                     }
                     return IsSchema(n[0]) ? Q(n[0] + "." + n[1]) : Q(n[0]) + "." + Q(n[1]);
@@ -298,11 +288,6 @@ namespace SqlServerStub
 
         private string VarSql(string name)
         {
-            switch (name.ToUpperInvariant())
-            {
-                case "@@IDENTITY": return "last_insert_rowid()";
-                case "@@ROWCOUNT": return "changes()";
-            }
             if (name.StartsWith("@@")) throw NotServed(name);
             string u = VarName(name);
             used.Add(u);
@@ -354,7 +339,6 @@ namespace SqlServerStub
                 return p;
             }
             if (u == "WITH" && IsOp(i + 1, "(") && IsHint(i + 2)) return Close(i + 1) + 1; // table hints
-            if (u == "CURRENT_TIMESTAMP") { sb.Append(Now); return i + 1; }
             int next = i;
             var n = NameAt(ref next);
             string last = n[n.Count - 1];
@@ -384,34 +368,17 @@ namespace SqlServerStub
             switch (f)
             {
                 case "ISNULL": sb.Append("IFNULL(").Append(A(0)).Append(',').Append(A(1)).Append(')'); break;
-                case "GETDATE": case "SYSDATETIME": sb.Append(Now); break;
-                case "GETUTCDATE": case "SYSUTCDATETIME": sb.Append("strftime('%Y-%m-%d %H:%M:%f','now')"); break;
+                case "GETDATE": sb.Append(Now); break;
                 case "SCOPE_IDENTITY": sb.Append("last_insert_rowid()"); break;
                 case "SUBSTRING": sb.Append("substr(").Append(A(0)).Append(',').Append(A(1)).Append(',').Append(A(2)).Append(')'); break;
-                case "LEN": sb.Append("length(rtrim(").Append(A(0)).Append("))"); break;
-                case "CHARINDEX":
-                    if (args.Count > 2) throw NotServed("CHARINDEX with a start position");
-                    sb.Append("instr(").Append(A(1)).Append(',').Append(A(0)).Append(')');
-                    break;
-                case "YEAR": case "MONTH": case "DAY":
-                    sb.Append("CAST(strftime('%").Append(f == "YEAR" ? "Y" : f == "MONTH" ? "m" : "d").Append("',").Append(A(0)).Append(") AS INTEGER)");
-                    break;
-                case "CONVERT": case "TRY_CONVERT":
+                case "CONVERT":
                     if (args.Count != 2) throw NotServed("CONVERT with a style");
                     sb.Append(ConvertTo(args[0].a, args[0].b, args[1].a, args[1].b));
-                    break;
-                case "CAST":
-                    int at = FindWord(open + 1, c, "AS");
-                    sb.Append(ConvertTo(at + 1, c, open + 1, at));
                     break;
                 case "IDENT_CURRENT":
                     string table = TableOf(TextArg(args, f));
                     bool identity = table != null && Meta("SELECT sql FROM main.sqlite_master WHERE name=" + Lit(table))[0][0].ToString().IndexOf("AUTOINCREMENT", IC) >= 0;
                     sb.Append(identity ? "IFNULL((SELECT seq FROM main.sqlite_sequence WHERE name=" + Lit(table) + "),1)" : "NULL");
-                    break;
-                case "OBJECT_ID":
-                    string objectTable = TableOf(TextArg(args, f));
-                    sb.Append(objectTable == null ? "NULL" : Lit(objectTable));
                     break;
                 case "FN_KURBUL": // Mikro's rate look-up: the latest rate of the currency on or before the date, of the calculation way
                     sb.Append("(SELECT CASE ").Append(A(2)).Append(" WHEN 1 THEN dov_fiyat1 WHEN 2 THEN dov_fiyat2 WHEN 3 THEN dov_fiyat3")
@@ -429,7 +396,7 @@ namespace SqlServerStub
             return T[args[0].a].Text;
         }
 
-        /// <summary>CONVERT/CAST of the expression [ea, eb) to the type [ta, tb).</summary>
+        /// <summary>CONVERT of the expression [ea, eb) to the type [ta, tb).</summary>
         private string ConvertTo(int ta, int tb, int ea, int eb)
         {
             string type = TypeText(ta, tb);
@@ -460,27 +427,16 @@ namespace SqlServerStub
             return comma < 0 ? 0 : int.Parse(type.Substring(comma + 1).TrimEnd(')'));
         }
 
-        /// <summary>When [a, b) is CONVERT/CAST to decimal(p,s): s, and the inner expression; else -1.</summary>
+        /// <summary>When [a, b) is CONVERT to decimal(p,s): s, and the inner expression; else -1.</summary>
         private int DecimalScale(int a, int b, out int ia, out int ib)
         {
             ia = ib = 0;
-            if (!IsOp(a + 1, "(") || Close(a + 1) != b - 1) return -1;
-            string type = null;
-            if (IsWord(a, "CONVERT"))
-            {
-                var args = Split(a + 2, b - 1);
-                if (args.Count != 2) return -1;
-                type = TypeText(args[0].a, args[0].b);
-                ia = args[1].a;
-                ib = args[1].b;
-            }
-            else if (IsWord(a, "CAST"))
-            {
-                int at = FindWord(a + 2, b - 1, "AS");
-                type = TypeText(at + 1, b - 1);
-                ia = a + 2;
-                ib = at;
-            }
+            if (!IsWord(a, "CONVERT") || !IsOp(a + 1, "(") || Close(a + 1) != b - 1) return -1;
+            var args = Split(a + 2, b - 1);
+            if (args.Count != 2) return -1;
+            string type = TypeText(args[0].a, args[0].b);
+            ia = args[1].a;
+            ib = args[1].b;
             return Family(type) == SqlType.Decimal ? Scale(type) : -1;
         }
 
@@ -510,12 +466,7 @@ namespace SqlServerStub
         {
             string f = Up(i);
             if (TextFunctions.Contains(f)) return true;
-            if (f == "CONVERT" || f == "TRY_CONVERT") return Family(Up(i + 2)) == SqlType.NVarChar;
-            if (f == "CAST")
-            {
-                int at = FindWord(i + 2, Close(i + 1), "AS");
-                return Family(Up(at + 1)) == SqlType.NVarChar;
-            }
+            if (f == "CONVERT") return Family(Up(i + 2)) == SqlType.NVarChar;
             return (f == "ISNULL" || f == "COALESCE") && IsText(i + 2, false);
         }
 
@@ -603,7 +554,6 @@ namespace SqlServerStub
         private void Create(int s, int e)
         {
             int p = s + 1;
-            if (IsWord(p, "SCHEMA")) return; // a schema is there as soon as it has a table
             if (IsWord(p, "TABLE"))
             {
                 p++;
