@@ -17,7 +17,8 @@ namespace NormeNo.Tests
                                              INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,7,0,2);
                                              INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,21,0,4);
                                              INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (2,22,0,4);
-                                             INSERT INTO GENIUS3.DEPARTMENT_VAT (ID,NUM,VAT_PERCENT) VALUES (777,3,18)");
+                                             INSERT INTO GENIUS3.DEPARTMENT_VAT (ID,NUM,VAT_PERCENT) VALUES (777,3,18);
+                                             INSERT INTO GENIUS3.UNIT (ID,NUM,NAME) VALUES (9,0,'Adet')");
             Satis satis = new Satis(3001, Saat);
 
             long baslikId = SqlHelper.AddTransactionHeader(1, satis.Satirlar, satis.Odemeler, satis.DrBaslik, 1);
@@ -40,7 +41,7 @@ namespace NormeNo.Tests
             Assert.Equal(2, satirlar.Rows.Count);
             Assert.Equal(777, Convert.ToInt64(satirlar.Rows[0]["FK_DEPARTMENT_VAT"]));
             Assert.Equal(501, Convert.ToInt64(satirlar.Rows[1]["FK_DEPARTMENT_VAT"]));
-            Assert.Equal(7, Convert.ToInt64(satirlar.Rows[0]["FK_UNIT"]));
+            Assert.Equal(9, Convert.ToInt64(satirlar.Rows[0]["FK_UNIT"]));
             Assert.Equal(18, Convert.ToDouble(satirlar.Rows[0]["VAT_PERCENT"]));
             Assert.Equal(baslikId, Convert.ToInt64(satirlar.Rows[1]["FK_TRANSACTION_HEADER"]));
             Assert.Equal("STK002", satirlar.Rows[1]["CODE"]);
