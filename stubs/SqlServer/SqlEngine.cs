@@ -97,6 +97,8 @@ namespace SqlServerStub
         private Dictionary<string, object> vars = new Dictionary<string, object>();   // by upper-case name, as SQLite values
         private Dictionary<string, string> varTypes = new Dictionary<string, string>(); // their T-SQL types
         private readonly HashSet<string> used = new HashSet<string>();                // variables the next command binds
+        private int trancount;                                                          // @@TRANCOUNT
+        private bool xactAbort;                                                         // SET XACT_ABORT ON: an error rolls back
 
         public string Catalog { get; private set; }
 
@@ -136,7 +138,15 @@ namespace SqlServerStub
                 src = sql ?? "";
                 T = Tokenize(src);
                 var results = new List<StatementResult>();
-                for (int i = 0; i < T.Count;) Statement(ref i, true, results);
+                try
+                {
+                    for (int i = 0; i < T.Count;) Statement(ref i, true, results);
+                }
+                catch (SqlStubException) when (xactAbort && trancount > 0)
+                {
+                    Transaction("ROLLBACK");
+                    throw;
+                }
                 return results;
             }
         }
@@ -147,7 +157,7 @@ namespace SqlServerStub
         private void Statement(ref int i, bool run, List<StatementResult> results)
         {
             if (IsOp(i, ";")) { i++; return; }
-            if (IsWord(i, "BEGIN"))
+            if (IsWord(i, "BEGIN") && !IsWord(i + 1, "TRAN") && !IsWord(i + 1, "TRANSACTION"))
             {
                 for (i++; !IsWord(i, "END");)
                 {
@@ -227,7 +237,11 @@ namespace SqlServerStub
                 case "UPDATE": results.Add(NonQuery(UpdateSql(s, e))); break;
                 case "DELETE": results.Add(NonQuery("DELETE FROM " + Tr(IsWord(s + 1, "FROM") ? s + 2 : s + 1, e))); break;
                 case "DECLARE": Declare(s + 1, e); break;
-                case "SET": if (s + 1 < e && T[s + 1].Kind == K.Var) Assign(s + 1, e); break; // SET NOCOUNT ON and the like: nothing to do
+                case "SET":
+                    if (s + 1 < e && T[s + 1].Kind == K.Var) Assign(s + 1, e);
+                    else if (IsWord(s + 1, "XACT_ABORT")) xactAbort = IsWord(s + 2, "ON");
+                    break; // SET NOCOUNT ON and the like: nothing to do
+                case "BEGIN": case "COMMIT": case "ROLLBACK": Transaction(Up(s)); break;
                 case "ALTER": Alter(s, e); break;
                 case "CREATE": Create(s, e); break;
                 default: throw new SqlStubException("The SQL Server stand-in does not serve statements that start with '" + T[s].Text + "' (in: " + Snippet(s, e) + ").");
@@ -294,6 +308,20 @@ namespace SqlServerStub
             for (int k = s; k < e; k++)
                 if (IsWord(k, "TRIGGER")) return; // ENABLE/DISABLE TRIGGER: the stand-in has no triggers
             throw new SqlStubException("The SQL Server stand-in serves ALTER TABLE only to enable or disable triggers (in: " + Snippet(s, e) + ").");
+        }
+
+        /// <summary>BEGIN, COMMIT or ROLLBACK TRANSACTION: SQLite's transaction spans the outermost BEGIN and its COMMIT.</summary>
+        private void Transaction(string word)
+        {
+            if (word != "BEGIN" && trancount == 0)
+                throw new SqlStubException("The " + word + " TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+            used.Clear();
+            switch (word)
+            {
+                case "BEGIN": if (trancount++ == 0) Run("BEGIN"); break;
+                case "COMMIT": if (--trancount == 0) Run("COMMIT"); break;
+                default: trancount = 0; Run("ROLLBACK"); break;
+            }
         }
 
         // ---- running SQLite commands ----------------------------------------------------------------------------

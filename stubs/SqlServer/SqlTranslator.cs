@@ -288,6 +288,7 @@ namespace SqlServerStub
 
         private string VarSql(string name)
         {
+            if (name.Equals("@@TRANCOUNT", IC)) return trancount.ToString();
             if (name.StartsWith("@@")) throw NotServed(name);
             string u = VarName(name);
             used.Add(u);
