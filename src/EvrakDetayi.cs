@@ -27,7 +27,7 @@ namespace NormeNo
         private byte dovizCinsi;
         private double dovizKuru;
         private byte orjinalDovizCinsi;
-        private byte orjinalDovizKuru;
+        private double orjinalDovizKuru;
         private byte _posSatis;
 
         public EvrakDetayi()
@@ -61,7 +61,7 @@ namespace NormeNo
         public byte DovizCinsi { get => dovizCinsi; set => dovizCinsi = value; }
         public double DovizKuru { get => dovizKuru; set => dovizKuru = value; }
         public byte OrjinalDovizCinsi { get => orjinalDovizCinsi; set => orjinalDovizCinsi = value; }
-        public byte OrjinalDovizKuru { get => orjinalDovizKuru; set => orjinalDovizKuru = value; }
+        public double OrjinalDovizKuru { get => orjinalDovizKuru; set => orjinalDovizKuru = value; }
         public byte PosSatis { get => _posSatis; set => _posSatis = value; }
     }
 }

@@ -104,7 +104,10 @@ namespace NormeNo
                 cmd.Parameters.AddWithValue("@DocumentNo", belgeNo);
                 cmd.Parameters.AddWithValue("@Explanation", explanation);
                 cmd.Parameters.AddWithValue("@ReasonCode", ((int)geniusPuanIslemTipi).ToString());
-                cmd.CommandText = @"ALTER TABLE GENIUS3.CARD DISABLE TRIGGER CARD_U;
+                cmd.CommandText = @"SET XACT_ABORT ON;
+                                    BEGIN TRANSACTION;
+
+                                    ALTER TABLE GENIUS3.CARD DISABLE TRIGGER CARD_U;
                                     ALTER TABLE GENIUS3.CUSTOMER DISABLE TRIGGER CUSTOMER_U;
 
                                     UPDATE GENIUS3.CUSTOMER 
@@ -124,7 +127,9 @@ namespace NormeNo
                                     WHERE CODE=@CustomerCode;
 
                                     ALTER TABLE GENIUS3.CARD ENABLE TRIGGER CARD_U;
-                                    ALTER TABLE GENIUS3.CUSTOMER ENABLE TRIGGER CUSTOMER_U;";
+                                    ALTER TABLE GENIUS3.CUSTOMER ENABLE TRIGGER CUSTOMER_U;
+
+                                    COMMIT TRANSACTION;";
                 cmd.ExecuteNonQuery();
             }
             catch (Exception ex)
@@ -187,6 +192,7 @@ namespace NormeNo
                 transactionHeader.TaxFreeRefundTotal = 0;
                 transactionHeader.CustomText = "";
 
+                new SqlCommand("BEGIN TRANSACTION", Genius3Conn).ExecuteNonQuery();
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@PosIdPrefix", transactionHeader.PosID);
 
@@ -234,8 +240,6 @@ namespace NormeNo
                 cmd.ExecuteNonQuery();
 
                 //Detayları Ekleme-KDV,Depart vb için eklendi
-                double totalDiscount = 0;//Toplam Iskonto
-
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@PosIdPrefix", transactionHeader.PosID);
 
@@ -261,6 +265,7 @@ namespace NormeNo
                     transactionSale.UnitID = Convert.ToInt64(dtEsleme.Select(string.Format("TIP={0} AND KAYNAK={1}", 2, dr["BarkodBirimi"]))[0]["HEDEF"]);
 
                     //toplam İSKONTO
+                    double totalDiscount = 0;//Toplam Iskonto
                     if (dtFaturaDetaylari.Columns.Contains("Iskonto1"))
                         for (byte i = 0; i < 6; i++)
                         {
@@ -327,10 +332,12 @@ namespace NormeNo
                     AddTransactionPayment(transactionPayment);
                 }
 
+                new SqlCommand("COMMIT TRANSACTION", Genius3Conn).ExecuteNonQuery();
                 return transactionHeaderID;
             }
             catch
             {
+                new SqlCommand("IF @@TRANCOUNT>0 ROLLBACK TRANSACTION", Genius3Conn).ExecuteNonQuery();
                 throw;
             }
         }
@@ -342,7 +349,7 @@ namespace NormeNo
                 SqlCommand cmd = new SqlCommand { Connection = Genius3Conn, CommandText = "SELECT ISNULL(MAX([ID]),0) FROM [GENIUS3].[TRANSACTION_PAYMENT]" };
                 Int64 id = Convert.ToInt64(cmd.ExecuteScalar());
                 cmd.Parameters.Clear();
-                cmd.Parameters.AddWithValue("@ID", ++id);
+                cmd.Parameters.AddWithValue("@ID", id = transactionPayment.ID > 0 ? transactionPayment.ID : id + 1);
                 cmd.Parameters.AddWithValue("@TransactionHeaderID", transactionPayment.TransactionHeaderID);
                 cmd.Parameters.AddWithValue("@LineNumber", transactionPayment.LineNumber);
                 cmd.Parameters.AddWithValue("@Status", transactionPayment.Status);
@@ -406,7 +413,7 @@ namespace NormeNo
                 cmd.Parameters.AddWithValue("@StockCodeUsed", transactionSale.StockCodeUsed);
                 cmd.Parameters.AddWithValue("@CustomText", transactionSale.CustomText);
                 cmd.Parameters.AddWithValue("@ReturnReasonID", transactionSale.ReturnReasonID);
-                cmd.Parameters.AddWithValue("@ID", ++id);
+                cmd.Parameters.AddWithValue("@ID", transactionSale.ID > 0 ? transactionSale.ID : ++id);
 
                 cmd.CommandText = @"INSERT INTO [GENIUS3].[TRANSACTION_SALE]([ID],[FK_TRANSACTION_HEADER],[LINE_NO],[STATUS],
                                                                       [FK_SELLER],[FK_DEPARTMENT_VAT],[VAT_PERCENT],

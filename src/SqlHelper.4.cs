@@ -149,14 +149,15 @@ namespace NormeNo
                     result = Convert.ToDouble(exchangeRate);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                Util.WriteLog("Alternative Exchange Rate", ex.Message);
             }
             finally
             {
                 MikroSysConn.Close();
                 MikroSysConn.Dispose();
+                MikroSysConn = new SqlConnection(MikroSysConnStr()); // for the next rate look-up
             }
 
             return result;

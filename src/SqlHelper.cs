@@ -112,6 +112,7 @@ namespace NormeNo
             {
                 MikroSysConn.Close();
                 MikroSysConn.Dispose();
+                MikroSysConn = new SqlConnection(MikroSysConnStr()); // bir sonraki kur sorgusu için
             }
             return sonuc;
         }

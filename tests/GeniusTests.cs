@@ -9,17 +9,22 @@ namespace NormeNo.Tests
     {
         private static readonly DateTime Saat = DateTime.Today.AddHours(11);
 
+        // POS 1 is Genius POS 12 of store 3; VAT, unit and cash payment of the sale's lines (no card payment).
+        private const string Eslesmeler = @"INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,12,3,3);
+                                            INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,18,501,1);
+                                            INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,7,0,2);
+                                            INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,21,0,4)";
+
         [Fact]
         public void Sale_is_written_as_Genius_transaction_header_sales_and_payments()
         {
-            Calistir(SqlHelper.Genius3Conn, @"INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,12,3,3);
-                                             INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,18,501,1);
-                                             INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,7,0,2);
-                                             INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (1,21,0,4);
+            Calistir(SqlHelper.Genius3Conn, Eslesmeler + @";
                                              INSERT INTO TB_DINAMIK_ESLESME (KAYNAK,HEDEF,HEDEF1,TIP) VALUES (2,22,0,4);
                                              INSERT INTO GENIUS3.DEPARTMENT_VAT (ID,NUM,VAT_PERCENT) VALUES (777,3,18);
                                              INSERT INTO GENIUS3.UNIT (ID,NUM,NAME) VALUES (9,0,'Adet')");
             Satis satis = new Satis(3001, Saat);
+            satis.Satirlar.Rows[0]["Iskonto1"] = 5;
+            satis.Satirlar.Rows[1]["Iskonto2"] = 2;
 
             long baslikId = SqlHelper.AddTransactionHeader(1, satis.Satirlar, satis.Odemeler, satis.DrBaslik, 1);
 
@@ -39,6 +44,10 @@ namespace NormeNo.Tests
 
             DataTable satirlar = Sorgu(SqlHelper.Genius3Conn, "SELECT * FROM GENIUS3.TRANSACTION_SALE ORDER BY LINE_NO");
             Assert.Equal(2, satirlar.Rows.Count);
+            Assert.Equal(120000000001, Convert.ToInt64(satirlar.Rows[0]["ID"]));
+            Assert.Equal(120000000002, Convert.ToInt64(satirlar.Rows[1]["ID"]));
+            Assert.Equal(5, Convert.ToDouble(satirlar.Rows[0]["DISCOUNT_TOTAL"]));
+            Assert.Equal(2, Convert.ToDouble(satirlar.Rows[1]["DISCOUNT_TOTAL"]));
             Assert.Equal(777, Convert.ToInt64(satirlar.Rows[0]["FK_DEPARTMENT_VAT"]));
             Assert.Equal(501, Convert.ToInt64(satirlar.Rows[1]["FK_DEPARTMENT_VAT"]));
             Assert.Equal(9, Convert.ToInt64(satirlar.Rows[0]["FK_UNIT"]));
@@ -49,12 +58,25 @@ namespace NormeNo.Tests
 
             DataTable odemeler = Sorgu(SqlHelper.Genius3Conn, "SELECT * FROM GENIUS3.TRANSACTION_PAYMENT ORDER BY LINE_NO");
             Assert.Equal(2, odemeler.Rows.Count);
+            Assert.Equal(120000000002, Convert.ToInt64(odemeler.Rows[1]["ID"]));
             Assert.Equal(21, Convert.ToInt64(odemeler.Rows[0]["FK_PAYMENT_TYPE"]));
             Assert.Equal(22, Convert.ToInt64(odemeler.Rows[1]["FK_PAYMENT_TYPE"]));
             Assert.Equal(48.4, Convert.ToDouble(odemeler.Rows[1]["PAYMENT_TOTAL"]), 6);
             Assert.Equal(baslikId, Convert.ToInt64(odemeler.Rows[1]["FK_TRANSACTION_HEADER"]));
 
             Assert.Equal(120000000002, SqlHelper.AddTransactionHeader(1, satis.Satirlar, satis.Odemeler, satis.DrBaslik, 1));
+        }
+
+        [Fact]
+        public void Sale_that_fails_partway_leaves_no_Genius_transaction()
+        {
+            Calistir(SqlHelper.Genius3Conn, Eslesmeler);
+            Satis satis = new Satis(3002, Saat);
+
+            // The card payment has no Genius payment type.
+            Assert.ThrowsAny<Exception>(() => SqlHelper.AddTransactionHeader(1, satis.Satirlar, satis.Odemeler, satis.DrBaslik, 1));
+            foreach (string tablo in new[] { "TRANSACTION_HEADER", "TRANSACTION_SALE", "TRANSACTION_PAYMENT" })
+                Assert.Equal(0, Convert.ToInt32(Deger(SqlHelper.Genius3Conn, "SELECT COUNT(1) FROM GENIUS3." + tablo)));
         }
 
         [Fact]
@@ -82,6 +104,10 @@ namespace NormeNo.Tests
             Assert.Equal("PUAN HARCAMA::C100;PUAN:-2,50;B2", bonuslar.Rows[1]["REASON_PARAM"]);
             Assert.Equal(44, Convert.ToInt64(bonuslar.Rows[2]["FK_REASON_TYPE"]));
             Assert.Equal("PUAN İADE::C100;PUAN:1,00;B3", bonuslar.Rows[2]["REASON_PARAM"]);
+
+            // No reason type for a sale here: nothing of the failed change stays.
+            Assert.ThrowsAny<Exception>(() => SqlHelper.GeniusPuanEkleCikar("B4", "C100", GeniusPuanIslemTipi.Satis, 5));
+            Assert.Equal(21, Convert.ToDouble(Deger(SqlHelper.Genius3Conn, "SELECT BONUS FROM GENIUS3.CUSTOMER WHERE CODE='C100'")), 6);
         }
     }
 }

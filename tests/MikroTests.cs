@@ -19,23 +19,25 @@ namespace NormeNo.Tests
                                    INSERT INTO DOVIZ_KURLARI (dov_no,dov_tarih,dov_fiyat1,dov_fiyat2,dov_fiyat3,dov_fiyat4) VALUES (1,'20240305',34,35,36,37);
                                    INSERT INTO DOVIZ_KURLARI (dov_no,dov_tarih,dov_fiyat1,dov_fiyat2,dov_fiyat3,dov_fiyat4) VALUES (2,'20240302',40,41,42,43)");
 
+            // One request looks rates up several times.
             Assert.Equal(31, SqlHelper.AlternatifDovizKuru(1, new DateTime(2024, 3, 3)));
             Ayar("DovizHesaplamaSekli", "3");
-            SqlHelper.SetConnections();
-            Assert.Equal(36, SqlHelper.AlternatifDovizKuru(1, new DateTime(2024, 3, 9)));
-            SqlHelper.SetConnections();
-            Assert.Equal(1, SqlHelper.AlternatifDovizKuru(1, new DateTime(2024, 2, 1)));
-            SqlHelper.SetConnections();
             Assert.Equal(35, SqlHelper.GetAlternativeExchangeRate(1, new DateTime(2024, 3, 9)));
+            Assert.Equal(36, SqlHelper.AlternatifDovizKuru(1, new DateTime(2024, 3, 9)));
+            Assert.Equal(1, SqlHelper.AlternatifDovizKuru(1, new DateTime(2024, 2, 1)));
         }
 
         [Fact]
         public void Exchange_rate_that_fails_is_logged_and_answers_1()
         {
-            SqlHelper.AlternatifDovizKuru(1, DateTime.Today);
-            // The first call closed and disposed the request's system connection.
+            // The look-ups open the system connection themselves: one already open makes them fail.
+            SqlHelper.MikroSysConn.Open();
             Assert.Equal(1, SqlHelper.AlternatifDovizKuru(1, DateTime.Today));
-            Assert.Contains("\tAlternatif Döviz Kuru\t", File.ReadAllText(LogDosyasi));
+            SqlHelper.MikroSysConn.Open();
+            Assert.Equal(1, SqlHelper.GetAlternativeExchangeRate(1, DateTime.Today));
+            string log = File.ReadAllText(LogDosyasi);
+            Assert.Contains("\tAlternatif Döviz Kuru\t", log);
+            Assert.Contains("\tAlternative Exchange Rate\t", log);
         }
 
         [Fact]
@@ -58,6 +60,11 @@ namespace NormeNo.Tests
             Calistir(SqlHelper.MikroConn, @"INSERT INTO STOK_SATIS_FIYAT_LISTELERI (sfiyat_stokkod,sfiyat_listesirano,sfiyat_deposirano,sfiyat_odemeplan,sfiyat_birim_pntr,sfiyat_fiyati) 
                                            VALUES ('STK001',1,0,0,1,12.5)");
             Assert.True(SqlHelper.SatisFiyatiMevcut("STK001", 1, 1, 1));
+            Assert.False(SqlHelper.SatisFiyatiMevcut("STK002", 1, 1, 1));
+            Calistir(SqlHelper.MikroConn, @"INSERT INTO STOK_SATIS_FIYAT_LISTELERI (sfiyat_stokkod,sfiyat_listesirano,sfiyat_deposirano,sfiyat_odemeplan,sfiyat_birim_pntr,sfiyat_fiyati) 
+                                           VALUES ('STK002',1,1,0,1,7.5)");
+            Assert.True(SqlHelper.SatisFiyatiMevcut("STK002", 1, 1, 1));
+            Assert.False(SqlHelper.SatisFiyatiMevcut("STK002", 1, 2, 1));
         }
 
         [Fact]

@@ -24,7 +24,9 @@ namespace NormeNo.Tests
         [Fact]
         public void Sale_is_written_as_invoice_header_lines_and_the_days_hasilat_dekontu()
         {
-            new Satis(1001, Saat).AnaVeritabaninaEkle();
+            Satis satis = new Satis(1001, Saat);
+            satis.Satirlar.Rows[0]["OrjinalDovizKuru"] = 32.45;
+            satis.AnaVeritabaninaEkle();
 
             DataTable baslik = Sorgu(SqlHelper.MikroConn, "SELECT * FROM CARI_HESAP_HAREKETLERI WHERE cha_evrak_tip=63");
             Assert.Single(baslik.Rows);
@@ -61,6 +63,7 @@ namespace NormeNo.Tests
             Assert.Equal(2, Convert.ToDouble(satirlar.Rows[0]["sth_miktar"]));
             Assert.Equal(100, Convert.ToDouble(satirlar.Rows[0]["sth_tutar"]));
             Assert.Equal(3, Convert.ToInt32(satirlar.Rows[0]["sth_vergi_pntr"]));
+            Assert.Equal(32.45, Convert.ToDouble(satirlar.Rows[0]["sth_stok_doviz_kuru"]), 6);
             Assert.Equal(30, Convert.ToDouble(satirlar.Rows[1]["sth_tutar"]));
 
             DataTable ekler = Sorgu(SqlHelper.MikroConn, "SELECT sthek_related_uid FROM STOK_HAREKETLERI_EK");
@@ -78,10 +81,14 @@ namespace NormeNo.Tests
         [Fact]
         public void Return_is_written_in_the_return_series_with_negative_dekont_amounts()
         {
+            // A closed return is closed from the cash account of its largest payment.
+            Ayar("KapaliFaturaOdemeKasasindanKapat", "1");
             new Satis(1002, Saat, iade: true).AnaVeritabaninaEkle();
 
             DataRow fatura = Sorgu(SqlHelper.MikroConn, "SELECT * FROM CARI_HESAP_HAREKETLERI WHERE cha_evrak_tip=0").Rows[0];
             Assert.Equal("IF001", fatura["cha_evrakno_seri"]);
+            Assert.Equal(4, Convert.ToInt32(fatura["cha_cari_cins"]));
+            Assert.Equal("KASA01", fatura["cha_kod"]);
             Assert.Equal(1, Convert.ToInt32(fatura["cha_tip"]));
             Assert.Equal(1, Convert.ToInt32(fatura["cha_normal_Iade"]));
             DataTable satirlar = Sorgu(SqlHelper.MikroConn, "SELECT sth_evraktip,sth_tip,sth_evrakno_seri FROM STOK_HAREKETLERI");
@@ -125,6 +132,22 @@ namespace NormeNo.Tests
             Assert.Equal(irsaliye == "1" ? 0 : 1, Convert.ToInt32(Deger(SqlHelper.MikroConn, "SELECT COUNT(1) FROM CARI_HESAP_HAREKETLERI WHERE cha_evrak_tip=63")));
             Assert.Equal(2, Convert.ToInt32(Deger(SqlHelper.MikroConn, "SELECT COUNT(1) FROM STOK_HAREKETLERI")));
             Assert.Equal(148.4, Convert.ToDouble(Dekontlar().Rows[2]["cha_meblag"]), 6);
+        }
+
+        [Fact]
+        public void Sale_whose_line_fails_leaves_nothing_and_is_written_whole_when_posted_again()
+        {
+            Satis satis = new Satis(1008, Saat);
+            satis.Satirlar.Rows[1]["Miktar"] = DBNull.Value;
+            Assert.ThrowsAny<Exception>(() => satis.AnaVeritabaninaEkle());
+            Assert.Equal(0, Convert.ToInt32(Deger(SqlHelper.MikroConn, "SELECT COUNT(1) FROM CARI_HESAP_HAREKETLERI")));
+            Assert.Equal(0, Convert.ToInt32(Deger(SqlHelper.MikroConn, "SELECT COUNT(1) FROM STOK_HAREKETLERI")));
+
+            satis.Satirlar.Rows[1]["Miktar"] = 1;
+            satis.AnaVeritabaninaEkle();
+            Assert.Equal(1, Convert.ToInt32(Deger(SqlHelper.MikroConn, "SELECT COUNT(1) FROM CARI_HESAP_HAREKETLERI WHERE cha_evrak_tip=63")));
+            Assert.Equal(2, Convert.ToInt32(Deger(SqlHelper.MikroConn, "SELECT COUNT(1) FROM STOK_HAREKETLERI")));
+            Assert.Equal(3, Dekontlar().Rows.Count);
         }
 
         [Fact]
