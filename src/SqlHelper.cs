@@ -120,7 +120,7 @@ namespace NormeNo
         {
             byte ret = 2;
             if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["DovizHesaplamaSekli"]))
-                byte.TryParse(ConfigurationManager.AppSettings["DovizHesaplamaSekli"], out ret);
+                if (!byte.TryParse(ConfigurationManager.AppSettings["DovizHesaplamaSekli"], out ret)) ret = 2;
 
             return ret;
         }
@@ -169,7 +169,10 @@ namespace NormeNo
                 var ret = cmd.ExecuteScalar();
                 return ret == null || ret == DBNull.Value ? (byte)0 : Convert.ToByte(ret);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Util.WriteLog("Cari E-Fatura Cinsi", ex.Message);
+            }
             return sonuc;
         }
         public static int CariHareketiEvrakNoSiraAl(byte evrakTipi, string evrakNoSeri)
