@@ -237,10 +237,10 @@ namespace SqlServerStub
                 case "UPDATE": results.Add(NonQuery(UpdateSql(s, e))); break;
                 case "DELETE": results.Add(NonQuery("DELETE FROM " + Tr(IsWord(s + 1, "FROM") ? s + 2 : s + 1, e))); break;
                 case "DECLARE": Declare(s + 1, e); break;
-                case "SET":
+                case "SET": // SET NOCOUNT ON and the like: nothing to do
                     if (s + 1 < e && T[s + 1].Kind == K.Var) Assign(s + 1, e);
                     else if (IsWord(s + 1, "XACT_ABORT")) xactAbort = IsWord(s + 2, "ON");
-                    break; // SET NOCOUNT ON and the like: nothing to do
+                    break;
                 case "BEGIN": case "COMMIT": case "ROLLBACK": Transaction(Up(s)); break;
                 case "ALTER": Alter(s, e); break;
                 case "CREATE": Create(s, e); break;
