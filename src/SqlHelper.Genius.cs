@@ -151,15 +151,15 @@ namespace NormeNo
                     Connection = Genius3Conn,
                     CommandText = "SELECT KAYNAK,HEDEF,HEDEF1,TIP FROM TB_DINAMIK_ESLESME"
                 };
-                SqlDataAdapter daDinamikESLESME = new SqlDataAdapter(cmd);
+                SqlDataAdapter daEsleme = new SqlDataAdapter(cmd);
                 DataTable dtEsleme = new DataTable();
-                daDinamikESLESME.Fill(dtEsleme);
+                daEsleme.Fill(dtEsleme);
 
 
-                DataRow drGenius_Pos_ID = dtEsleme.Select(string.Format("TIP={0} AND KAYNAK={1}", 3, Convert.ToInt16(drFaturaBasligi["PosNo"])))[0];
+                DataRow drPosEsleme = dtEsleme.Select(string.Format("TIP={0} AND KAYNAK={1}", 3, Convert.ToInt16(drFaturaBasligi["PosNo"])))[0];
 
-                transactionHeader.PosID = Convert.ToInt64(drGenius_Pos_ID["HEDEF"]);
-                transactionHeader.StoreID = Convert.ToInt64(drGenius_Pos_ID["HEDEF1"]);
+                transactionHeader.PosID = Convert.ToInt64(drPosEsleme["HEDEF"]);
+                transactionHeader.StoreID = Convert.ToInt64(drPosEsleme["HEDEF1"]);
                 double totalVat = 0;
 
                 //KDV TOPLAMI HESAPLANIYOR
@@ -169,12 +169,12 @@ namespace NormeNo
                 }
 
                 //İSKONTO HESAPLANIYOR
-                double IskontoToplam = 0;
+                double iskontoToplam = 0;
 
                 if (drFaturaBasligi.Table.Columns.Contains("Iskonto1"))
                     for (byte i = 0; i < 6; i++)
                     {
-                        IskontoToplam += Convert.ToDouble(drFaturaBasligi[string.Format("Iskonto{0}", i + 1)]);
+                        iskontoToplam += Convert.ToDouble(drFaturaBasligi[string.Format("Iskonto{0}", i + 1)]);
                     }
 
 
@@ -187,7 +187,7 @@ namespace NormeNo
                 transactionHeader.GrossTotal = Convert.ToDouble(drFaturaBasligi["Meblag"]);
                 transactionHeader.GrossVatTotal = totalVat;
                 transactionHeader.DiscountOnTotal = 0;
-                transactionHeader.DiscountOnLines = IskontoToplam;
+                transactionHeader.DiscountOnLines = iskontoToplam;
                 transactionHeader.RoundingTotal = 0;
                 transactionHeader.TaxFreeRefundTotal = 0;
                 transactionHeader.CustomText = "";
@@ -443,19 +443,19 @@ namespace NormeNo
                 string suffix = string.Format("{0:yyyyMMdd}_{1}", transactionHeader.TransactionBeginDate, transactionHeader.DepotNo.ToString().PadLeft(3, '0'));
                 string tableNameO = string.Format("O_{0}", suffix);
                 string tableNameS = string.Format("S_{0}", suffix);
-                string posNoDecor = transactionHeader.PosNo.ToString().PadLeft(3, '0');
-                string myTransactionType = String.Empty;
+                string posNoString = transactionHeader.PosNo.ToString().PadLeft(3, '0');
+                string mikroPosCode = String.Empty;
                 if (transactionHeader.IsCanceled)
                 {
-                    myTransactionType = string.Format("T{0}", posNoDecor);
+                    mikroPosCode = string.Format("T{0}", posNoString);
                 }
                 else if (transactionHeader.TransactionType == 3)
                 {
-                    myTransactionType = string.Format("I{0}", posNoDecor);
+                    mikroPosCode = string.Format("I{0}", posNoString);
                 }
                 else
                 {
-                    myTransactionType = string.Format("K{0}", posNoDecor);
+                    mikroPosCode = string.Format("K{0}", posNoString);
                 }
 
 
@@ -465,14 +465,14 @@ namespace NormeNo
                 //Dükkan ve POS alanlarını ZNo control yapıyoruz;Aynı(çakışma)durumu failover yaptığımızda var
                 while (true)
                 {
-                    int xxx = GetWorkDataZNumber(tableNameO, myTransactionType, transactionHeader.DocumentNo);
-                    if (xxx < 0)
+                    int existingZNo = GetWorkDataZNumber(tableNameO, mikroPosCode, transactionHeader.DocumentNo);
+                    if (existingZNo < 0)
                     {
                         break;
                     }
-                    else if (transactionHeader.ZNo > 0 && xxx == transactionHeader.ZNo)//Eğer aynıysa eskiyi siler,yeniyi basar
+                    else if (transactionHeader.ZNo > 0 && existingZNo == transactionHeader.ZNo)//Eğer aynıysa eskiyi siler,yeniyi basar
                     {
-                        DeleteWorkDataTransaction(tableNameO, tableNameS, transactionHeader.TransactionType, myTransactionType, transactionHeader.DocumentNo);
+                        DeleteWorkDataTransaction(tableNameO, tableNameS, transactionHeader.TransactionType, mikroPosCode, transactionHeader.DocumentNo);
                         break;
                     }
                     else
@@ -482,11 +482,11 @@ namespace NormeNo
                 }
 
                 double alternativeExchangeRate = GetAlternativeExchangeRate(1, transactionHeader.TransactionBeginDate);
-                AddWorkDataTransactionHeader(tableNameO, myTransactionType, alternativeExchangeRate, transactionHeader);
+                AddWorkDataTransactionHeader(tableNameO, mikroPosCode, alternativeExchangeRate, transactionHeader);
 
                 foreach (TransactionDetail transactionDetail in transactionHeader.TransactionDetails)
                 {
-                    AddWorkDataTransactionDetail(tableNameS, myTransactionType, alternativeExchangeRate, transactionHeader, transactionDetail);
+                    AddWorkDataTransactionDetail(tableNameS, mikroPosCode, alternativeExchangeRate, transactionHeader, transactionDetail);
                 }
 
                 RepairWorkDataStockCodes(tableNameS);
