@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 namespace NormeNo
 {
     public class TransactionHeader
@@ -16,7 +17,7 @@ namespace NormeNo
         private double documentTotal;
         private double roundingTotal;
         private Int32 paymentPlan;
-        private System.Collections.Generic.List<TransactionDetail> transactionDetails = new System.Collections.Generic.List<TransactionDetail>();
+        private List<TransactionDetail> transactionDetails = new List<TransactionDetail>();
         private double[] taxBases = new double[11];
         private double[] taxes = new double[10];
         private double[] payments = new double[50];
@@ -129,7 +130,7 @@ namespace NormeNo
             set { payments = value; }
         }
 
-        public System.Collections.Generic.List<TransactionDetail> TransactionDetails
+        public List<TransactionDetail> TransactionDetails
         {
             get { return transactionDetails; }
             set { transactionDetails = value; }
